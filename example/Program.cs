@@ -46,8 +46,7 @@ namespace RenviRia.SharpWebBrowser
 
             controller = new WebBrowserController(new LangMgr());
             controller.RegisterMainForm(form, address, tabs, label, progress);
-            // 1つ目の項目の".dll"は"\0"に置き換わっていて、そのままでは表示がそこで切れる
-            label.Text = string.Join(" ", controller.GetVersion()).Replace("\0", "");
+            label.Text = string.Join(" ", controller.GetVersion());
 
             newTab.Click += delegate { Open(address.Text); };
             closeTab.Click += delegate

@@ -215,14 +215,14 @@ namespace RenviRia.SharpWebBrowser
             }
         }
         /// <summary>
-        /// The returned array holds, in order, the module name with ".dll" replaced, the assembly
+        /// The returned array holds, in order, the module name with ".dll" removed, the assembly
         /// version, a fixed string, and the full module file name.
         /// </summary>
         public string[] GetVersion()
         {
             Assembly asm = Assembly.GetExecutingAssembly();
             string[] list = new string[] { 
-                    asm.ManifestModule.Name.Replace(".dll","\0"),
+                    asm.ManifestModule.Name.Replace(".dll",""),
                     asm.GetName().Version.ToString(),
                     "tortato",
                     asm.ManifestModule.Name

@@ -164,7 +164,7 @@ namespace RenviRia.SharpWebBrowser
         public void GetVersionReportsThisModule()
         {
             Assembly asm = typeof(WebBrowserController).Assembly;
-            Assert.Equal(new string[] { "WebBrowserController\0", asm.GetName().Version.ToString(), "tortato", "WebBrowserController.dll" }, controller.GetVersion());
+            Assert.Equal(new string[] { "WebBrowserController", asm.GetName().Version.ToString(), "tortato", "WebBrowserController.dll" }, controller.GetVersion());
         }
     }
 }
