@@ -159,7 +159,7 @@ namespace RenviRia.SharpWebBrowser
                 }
                 else
                 {
-                    mf.Text = wb.DocumentTitle + " - SharpWebBrowser";
+                    mf.Text = wb.DocumentTitle + " - " + strName;
                 }
 
                 tbURL.Text = wb.Url.ToString();
