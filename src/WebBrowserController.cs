@@ -143,10 +143,9 @@ namespace RenviRia.SharpWebBrowser
             }
             else
             {
-                string title = wb.DocumentTitle;
                 // Titles of 30 or more characters are cut to the first 30 and get "..." appended,
                 // e.g. a 45-character title becomes 33 characters on the tab.
-                wb.Parent.Text = title.Remove(30) + "...";
+                wb.Parent.Text = wb.DocumentTitle.Remove(30) + "...";
             }
 
             // The window title and address box follow only the browser on the selected tab;
@@ -221,13 +220,12 @@ namespace RenviRia.SharpWebBrowser
         public string[] GetVersion()
         {
             Assembly asm = Assembly.GetExecutingAssembly();
-            string[] list = new string[] { 
+            return new string[] { 
                     asm.ManifestModule.Name.Replace(".dll",""),
                     asm.GetName().Version.ToString(),
                     "tortato",
                     asm.ManifestModule.Name
                 };
-            return list;
         }
     }
 }
