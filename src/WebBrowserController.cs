@@ -114,14 +114,14 @@ namespace RenviRia.SharpWebBrowser
 			// of wblist, so missing keys are skipped.
 			for(int x = wbcount - 1; x >= 0; x--)
 			{
-				WebBrowser_NewWindowHacked wv;
-				if (!wblist.TryGetValue(x, out wv))
+				WebBrowser_NewWindowHacked wb;
+				if (!wblist.TryGetValue(x, out wb))
 				{
 					continue;
 				}
-				wv.Navigated -= webBrowser_Navigated;
-				wv.Navigated += this.wb_disposing;
-				wv.Navigate("about:blank");
+				wb.Navigated -= webBrowser_Navigated;
+				wb.Navigated += this.wb_disposing;
+				wb.Navigate("about:blank");
 			}
 			
 			// The loop only starts the about:blank navigations; disposal happens later in
